@@ -1,0 +1,87 @@
+using EvraNix.WeldingMachine.Fronius.CanOpen;
+using EvraNix.WeldingMachine.Fronius.StandIns;
+using RocketWelder.SDK.Abstractions;
+using RocketWelder.SDK.Devices.Welding;
+using static EvraNix.WeldingMachine.Fronius.Tests.Wait;
+using R = EvraNix.WeldingMachine.Fronius.FroniusIWaveRegisterMap;
+using T = EvraNix.WeldingMachine.Fronius.FroniusWeldingMachine_TPS5000;
+
+namespace EvraNix.WeldingMachine.Fronius.Tests;
+
+public sealed class DriverTests : IDisposable
+{
+    private readonly Tps5000Welder _welder = new();
+    private readonly T _driver;
+
+    public DriverTests() => _driver = new T(new DeviceId("tps5000"), _welder);
+
+    public void Dispose()
+    {
+        _driver.Dispose();
+        _welder.Dispose();
+    }
+
+    [Fact]
+    public async Task A_setpoint_write_is_syncing_until_the_welder_confirms_it()
+    {
+        await Until(() => _driver.PowerCorrection.HasValue);
+        _driver.PowerCorrection.Set(62f);
+        Assert.True(_driver.IsSyncing(FroniusSetpointId.PowerCorrection));
+        await Until(() =>
+        {
+            Assert.Equal(62f, _driver.PowerCorrection.Value);   // no read-back overwrites it meanwhile
+            return !_driver.IsSyncing(FroniusSetpointId.PowerCorrection);
+        });
+        Assert.Equal(620, _welder.Received(T.PowerOrWireFeed));
+    }
+
+    [Fact]
+    public async Task A_mode_command_is_confirmed_by_the_welder()
+    {
+        await Until(() => _driver.ConfirmedMode == WeldingMode.Synergic);
+        _driver.ModeSignal.Set(WeldingMode.Job);
+        Assert.True(_driver.IsSyncing(FroniusSetpointId.Mode));
+        await Until(() => _driver.ConfirmedMode == WeldingMode.Job && !_driver.IsSyncing(FroniusSetpointId.Mode));
+    }
+
+    [Fact]
+    public async Task The_refused_E_range_read_leaves_no_limits()
+    {
+        await Until(() => _driver.ERangeRefused);
+        Assert.True(_driver.IsOnline);
+        Assert.Null(_driver.Limits);
+    }
+
+    [Fact]
+    public async Task The_driver_is_offline_while_its_welder_does_not_answer()
+    {
+        await Until(() => _driver.IsOnline);
+        _welder.Answering = false;
+        await Until(() => !_driver.IsOnline);
+        _welder.Answering = true;
+        await Until(() => _driver.IsOnline);
+    }
+
+    [Fact]
+    public async Task The_TPS_4000_refuses_an_operating_mode_change_while_welding()
+    {
+        using var welder = new Tps4000Welder();
+        using var driver = new FroniusWeldingMachine_TPS4000(new DeviceId("tps4000"), welder);
+        driver.SetBetriebsart(FroniusBetriebsart.Job);
+        driver.WeldingStart = true;
+        await Until(() => driver.ProcessActiveSignal.Value);
+        Assert.Throws<InvalidOperationException>(() => driver.SetBetriebsart(FroniusBetriebsart.Manual));
+        Assert.Equal(FroniusBetriebsart.Job, driver.Betriebsart.Value);
+    }
+
+    [Fact]
+    public async Task An_iWave_pulse_reaches_the_welder_and_goes_back_to_off()
+    {
+        using var welder = new IWaveWelder();
+        using var driver = new FroniusIWaveWeldingMachine(new DeviceId("iwave"), welder);
+        await Until(() => driver.ErrorNumberSignal.Value == IWaveWelder.PowerUpError);
+        driver.PulseErrorQuit();
+        await Until(() => driver.ErrorNumberSignal.Value == 0);
+        await Until(() => (welder.Received(R.ControlWord) >> R.ErrorQuitBit & 1) == 0);
+    }
+}
