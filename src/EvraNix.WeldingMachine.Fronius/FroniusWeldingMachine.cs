@@ -27,6 +27,7 @@ public abstract class FroniusWeldingMachine : IWeldingMachine, IDisposable
     public DeviceId Id { get; }
     public TimeSpan PollInterval { get; }
     public bool IsOnline { get; private set; }
+    protected bool IsDisposed => _stop.IsCancellationRequested;
 
     public Signal<Amps<float>> CurrentSignal { get; } = new();
     public Signal<Volts<float>> WeldingVoltageSignal { get; } = new();
@@ -135,7 +136,7 @@ public abstract class FroniusWeldingMachine : IWeldingMachine, IDisposable
     /// <summary>Stops the background cycle.</summary>
     public void Dispose()
     {
-        if (_stop.IsCancellationRequested) return;
+        if (IsDisposed) return;
         _stop.Cancel();
         GC.SuppressFinalize(this);
     }

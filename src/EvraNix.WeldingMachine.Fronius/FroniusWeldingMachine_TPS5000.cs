@@ -116,8 +116,6 @@ public sealed partial class FroniusWeldingMachine_TPS5000 : FroniusWeldingMachin
         WireBackwardSignal.Set(false);
     }
 
-    private void OnJobWritten(int job) => Command(FroniusSetpointId.JobNumber, JobRegister, job);
-
     private void Command(FroniusSetpointId id, int address, int raw)
     {
         lock (_gate) _pending[id] = new Pending(raw);
