@@ -370,6 +370,9 @@ public sealed class FroniusWelderViewModel : IDisposable, INotifyPropertyChanged
     /// <summary>Wire-feed setpoint ceiling in m/min, from the welder's limits.</summary>
     public float WireFeedSetpointMaxMMin => _welder.Limits is { } l ? l.MaxFeederMmMin / 1000f : FallbackWireFeedMaxMMin;
 
+    /// <summary>True once the welder's limits are known; until then the setpoints use estimated bounds.</summary>
+    public bool HasRuntimeLimits => _welder.Limits is not null;
+
     /// <summary>Welding-voltage setpoint floor in V, from the welder's limits.</summary>
     public float VoltageSetpointMinV => _welder.Limits is { } l ? l.MinVoltageV : FallbackVoltageMinV;
 

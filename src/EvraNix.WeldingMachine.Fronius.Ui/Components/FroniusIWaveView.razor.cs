@@ -104,7 +104,7 @@ public partial class FroniusIWaveView : ComponentBase, IDisposable
         builder.AddComponentParameter(7, "ChildContent", (RenderFragment)(items =>
         {
             items.OpenComponent<ObservableForEach<(string, FroniusIWaveWorkingMode)>>(0);
-            items.AddComponentParameter(1, "Items", FroniusIWaveViewModel.SelectableWorkingModes);
+            items.AddComponentParameter(1, "ItemsSource", FroniusIWaveViewModel.SelectableWorkingModes);
             items.AddComponentParameter(2, "ChildContent",
                 (RenderFragment<(string Label, FroniusIWaveWorkingMode Mode)>)(m => item =>
                 {
@@ -438,14 +438,14 @@ public partial class FroniusIWaveView : ComponentBase, IDisposable
 
     private string WorkingModeHelp => _vm?.CurrentWorkingMode switch
     {
-        FroniusIWaveWorkingMode.Power_source_controlled => "The power source panel owns the process/parameter selection — including TIG.",
-        FroniusIWaveWorkingMode.SPECIAL_2_STEP => "Special 2-step characteristics. Characteristic ID in the Job number field also selects the process.",
+        FroniusIWaveWorkingMode.InternalParameterSelection => "The power source panel owns the process/parameter selection — including TIG.",
+        FroniusIWaveWorkingMode.SpecialTwoStepCharacteristics => "Special 2-step characteristics. Characteristic ID in the Job number field also selects the process.",
         FroniusIWaveWorkingMode.Job => "Runs a stored job. Select it with the Job number field.",
-        FroniusIWaveWorkingMode.TWOSTEP => "2-step characteristics. The characteristic ID also defines the welding process (incl. TIG).",
-        FroniusIWaveWorkingMode.ManualMode => "Manual MIG/MAG: wire feed, welding voltage and dynamic are set independently.",
-        FroniusIWaveWorkingMode.ZeroMA => "Power source idle — no welding.",
-        FroniusIWaveWorkingMode.CoolingPause => "Stops the coolant pump (service).",
-        FroniusIWaveWorkingMode.StandbyOn => "Measures welding-circuit resistance / inductance (service).",
+        FroniusIWaveWorkingMode.TwoStepCharacteristic => "2-step characteristics. The characteristic ID also defines the welding process (incl. TIG).",
+        FroniusIWaveWorkingMode.MigStandardManualTwoStep => "Manual MIG/MAG: wire feed, welding voltage and dynamic are set independently.",
+        FroniusIWaveWorkingMode.Idle => "Power source idle — no welding.",
+        FroniusIWaveWorkingMode.StopCoolantPump => "Stops the coolant pump (service).",
+        FroniusIWaveWorkingMode.RlMeasurement => "Measures welding-circuit resistance / inductance (service).",
         _ => string.Empty
     };
 
@@ -477,6 +477,9 @@ public partial class FroniusIWaveView : ComponentBase, IDisposable
     private static bool IsDash(string? s) => string.IsNullOrWhiteSpace(s) || s == "—";
     private bool HasDecoded =>
         _vm is not null && (!IsDash(_vm.FunctionStatusLabel) || !IsDash(_vm.SafetyStatusLabel) || !IsDash(_vm.ProcessLabel) || !IsDash(_vm.ActiveProcesslineLabel));
+    private bool HasActuals => _vm is not null
+        && ((_vm.MotorCurrentM1A ?? _vm.MotorCurrentM2A ?? _vm.MotorCurrentM3A ?? _vm.ResistanceMOhm ?? _vm.WirePositionMm) is not null
+            || (_vm.WireBufferLevelPct ?? _vm.ErrorNumber ?? _vm.WarningNumber) is not null);
     // One row per process signal — null means "not reported", which must
     // read as a dash rather than a misleading "0".
     private static string Fmt(float? v, string format) => v?.ToString(format) ?? "—";

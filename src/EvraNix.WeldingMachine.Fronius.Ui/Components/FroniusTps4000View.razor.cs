@@ -1,5 +1,4 @@
 using EvraNix.WeldingMachine.Fronius.CanOpen;
-using EvraNix.WeldingMachine.Ui;
 using EvraNix.Observable.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -234,18 +233,18 @@ public class FroniusTps4000View : ComponentBase, IDisposable
 
     private string ModeHelp => _vm?.CurrentMode switch
     {
-        FroniusBetriebsart.SynergicStandard => "Synergic standard — one knob: power sets the working point; arc length and dynamics trim it.",
-        FroniusBetriebsart.SynergicPulsed   => "Synergic pulsed — pulsed arc; the pulse correction below shapes droplet detachment.",
+        FroniusBetriebsart.StandardSynergic => "Synergic standard — one knob: power sets the working point; arc length and dynamics trim it.",
+        FroniusBetriebsart.PulsedSynergic   => "Synergic pulsed — pulsed arc; the pulse correction below shapes droplet detachment.",
         FroniusBetriebsart.Job              => "Job — recalls a stored job; the corrections below fine-tune it.",
-        FroniusBetriebsart.InternalSelection=> "Internal parameter selection — parameters are set on the machine panel; no remote setpoints.",
+        FroniusBetriebsart.ParameterIntern  => "Internal parameter selection — parameters are set on the machine panel; no remote setpoints.",
         FroniusBetriebsart.Manual           => "Manual — operator-set parameters; corrections still apply.",
         FroniusBetriebsart.CcCv             => "CC / CV — constant current / voltage; no synergic corrections.",
         FroniusBetriebsart.TigWig           => "TIG (WIG) — tungsten inert gas; no wire / MIG setpoints.",
-        FroniusBetriebsart.CmtSpecial       => "CMT / special process.",
+        FroniusBetriebsart.Cmt              => "CMT / special process.",
         _ => "Select an operating mode to configure its setpoints.",
     };
 
-    private string DynamicsHint => _vm?.CurrentMode == FroniusBetriebsart.SynergicPulsed
+    private string DynamicsHint => _vm?.CurrentMode == FroniusBetriebsart.PulsedSynergic
         ? "Pulse correction — shifts pulse energy / droplet detachment."
         : "Dynamic correction — arc stiffness: − stiffer & more spatter-prone, + softer.";
 

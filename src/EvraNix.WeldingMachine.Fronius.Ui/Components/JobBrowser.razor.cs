@@ -6,8 +6,6 @@ using MudBlazor;
 using EvraNix.WeldingMachine.Fronius;
 using RocketWelder.SDK.Devices.Welding;
 using EvraNix.WeldingMachine.Fronius.Ui.Components;
-using EvraNix.WeldingMachine.Fronius.Ui.Pages;
-using EvraNix.WeldingMachine.Fronius.Ui.Services;
 
 namespace EvraNix.WeldingMachine.Fronius.Ui.Components;
 

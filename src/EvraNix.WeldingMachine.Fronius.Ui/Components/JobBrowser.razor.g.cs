@@ -9,8 +9,6 @@ namespace EvraNix.WeldingMachine.Fronius.Ui.Components
     using MudBlazor;
     using EvraNix.WeldingMachine.Fronius;
     using RocketWelder.SDK.Devices.Welding;
-    using EvraNix.WeldingMachine.Fronius.Ui.Pages;
-    using EvraNix.WeldingMachine.Fronius.Ui.Services;
 
     public partial class JobBrowser : Microsoft.AspNetCore.Components.ComponentBase
     {

@@ -4,7 +4,11 @@ namespace EvraNix.WeldingMachine.Fronius.Ui.Components;
 
 public sealed record ManageChoice(ManageAction Action);
 
-public sealed record NameDialogResult(string Name);
+public sealed record NameDialogResult(string? Name);
+
+public enum ManageKind { Group, Job }
+
+public enum ManageAction { Rename, Hide, Unhide }
 
 /// <summary>
 /// The single dialog facade for the PARAMETERS panel's edit actions: one
