@@ -18,7 +18,7 @@ public sealed class Tps5000Welder : StandInWelder
     };
 
     private WeldingMode _mode = WeldingMode.Synergic;
-    private int _gunMode, _job = 1, _program = 5, _power = 500, _arcLength, _wireFeed = 8000, _voltage = 220, _dynamics;
+    private int _gunMode, _job = 1, _program = 5, _power = 400, _arcLength, _wireFeed = 8000, _voltage = 220, _dynamics;
 
     public Tps5000Welder() => Start();
 
