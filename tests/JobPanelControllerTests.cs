@@ -90,24 +90,10 @@ public sealed class JobPanelControllerTests : IDisposable
     [Fact]
     public async Task A_scan_whose_results_are_not_saved_shows_the_persistence_warning()
     {
-        using var controller = new JobPanelController(_driver, new UnsavedCatalog(_catalog));
+        using var controller = new JobPanelController(_driver, new ReadOnlyCatalog(_catalog));
         await InJobMode();
         await controller.ScanGroupAsync(0);
         Assert.Equal("Scan results not saved: catalog is read-only", controller.ScanWarning);
         Assert.False(controller.BannerIsWarning);
-    }
-
-    /// <summary>A catalog that cannot save probes.</summary>
-    private sealed class UnsavedCatalog(IWeldingJobCatalog inner) : IWeldingJobCatalog
-    {
-        public event Action<DeviceId>? Changed { add => inner.Changed += value; remove => inner.Changed -= value; }
-        public IReadOnlyList<WeldingJobGroup> Groups(DeviceId welder) => inner.Groups(welder);
-        public IReadOnlyList<WeldingJobEntry> Jobs(DeviceId welder, int group) => inner.Jobs(welder, group);
-        public WeldingJobEntry Job(DeviceId welder, int job) => inner.Job(welder, job);
-        public Task RecordProbesAsync(DeviceId welder, IReadOnlyList<WeldingJobProbeRecord> records, CancellationToken ct = default) =>
-            throw new InvalidOperationException("catalog is read-only");
-        public Task NameGroupAsync(DeviceId welder, int group, string? name) => inner.NameGroupAsync(welder, group, name);
-        public Task NameJobAsync(DeviceId welder, int job, string? name) => inner.NameJobAsync(welder, job, name);
-        public Task HideJobAsync(DeviceId welder, int job, bool hidden) => inner.HideJobAsync(welder, job, hidden);
     }
 }

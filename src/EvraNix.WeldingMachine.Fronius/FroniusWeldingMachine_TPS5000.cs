@@ -127,6 +127,7 @@ public sealed partial class FroniusWeldingMachine_TPS5000 : FroniusWeldingMachin
         Write(ControlWord, Bits(On(WeldingStartSignal), On(RobotReadySignal), On(GasSignal), false,
             On(WireForwardSignal), On(WireBackwardSignal)));
         Input(ProcessActiveSignal, StatusWord, r => (r & 1) != 0);
+        MaxSelectableJob = Read(MaxJobRegister) ?? MaxSelectableJob;
         var mode = Read(ModeRegister);
         ConfirmedMode = (WeldingMode)(mode ?? 0);
         Sync(FroniusSetpointId.Mode, mode, r => ModeSignal.Publish((WeldingMode)r));
@@ -145,7 +146,6 @@ public sealed partial class FroniusWeldingMachine_TPS5000 : FroniusWeldingMachin
             Sync(FroniusSetpointId.ArcLengthCorrection, Read(ArcLengthOrVoltage), r => ArcLengthCorrection.Publish(r / 10f));
         }
         Sync(FroniusSetpointId.Dynamics, Read(DynamicsRegister), r => Dynamics.Publish(r / 10f));
-        MaxSelectableJob = Read(MaxJobRegister) ?? MaxSelectableJob;
         Input(TargetCurrentSignal, TargetCurrentRegister, r => Amps<float>.From(r / 10f));
         Input(CurrentSignal, CurrentActual, r => Amps<float>.From(r / 10f));
         Input(WeldingVoltageSignal, VoltageActual, r => Volts<float>.From(r / 10f));
