@@ -8,58 +8,47 @@ using T = EvraNix.WeldingMachine.Fronius.FroniusWeldingMachine_TPS5000;
 
 namespace EvraNix.WeldingMachine.Fronius.Tests;
 
-public sealed class DriverTests : IDisposable
+public sealed class DriverTests : Tps5000Rig
 {
-    private readonly Tps5000Welder _welder = new();
-    private readonly T _driver;
-
-    public DriverTests() => _driver = new T(new DeviceId("tps5000"), _welder);
-
-    public void Dispose()
-    {
-        _driver.Dispose();
-        _welder.Dispose();
-    }
-
     [Fact]
     public async Task A_setpoint_write_is_syncing_until_the_welder_confirms_it()
     {
-        await Until(() => _driver.PowerCorrection.HasValue);
-        _driver.PowerCorrection.Set(62f);
-        Assert.True(_driver.IsSyncing(FroniusSetpointId.PowerCorrection));
+        await Until(() => Driver.PowerCorrection.HasValue);
+        Driver.PowerCorrection.Set(62f);
+        Assert.True(Driver.IsSyncing(FroniusSetpointId.PowerCorrection));
         await Until(() =>
         {
-            Assert.Equal(62f, _driver.PowerCorrection.Value);   // no read-back overwrites it meanwhile
-            return !_driver.IsSyncing(FroniusSetpointId.PowerCorrection);
+            Assert.Equal(62f, Driver.PowerCorrection.Value);   // no read-back overwrites it meanwhile
+            return !Driver.IsSyncing(FroniusSetpointId.PowerCorrection);
         });
-        Assert.Equal(620, _welder.Received(T.PowerOrWireFeed));
+        Assert.Equal(620, Welder.Received(T.PowerOrWireFeed));
     }
 
     [Fact]
     public async Task A_mode_command_is_confirmed_by_the_welder()
     {
-        await Until(() => _driver.ConfirmedMode == WeldingMode.Synergic);
-        _driver.ModeSignal.Set(WeldingMode.Job);
-        Assert.True(_driver.IsSyncing(FroniusSetpointId.Mode));
-        await Until(() => _driver.ConfirmedMode == WeldingMode.Job && !_driver.IsSyncing(FroniusSetpointId.Mode));
+        await Until(() => Driver.ConfirmedMode == WeldingMode.Synergic);
+        Driver.ModeSignal.Set(WeldingMode.Job);
+        Assert.True(Driver.IsSyncing(FroniusSetpointId.Mode));
+        await Until(() => Driver.ConfirmedMode == WeldingMode.Job && !Driver.IsSyncing(FroniusSetpointId.Mode));
     }
 
     [Fact]
     public async Task The_refused_E_range_read_leaves_no_limits()
     {
-        await Until(() => _driver.ERangeRefused);
-        Assert.True(_driver.IsOnline);
-        Assert.Null(_driver.Limits);
+        await Until(() => Driver.ERangeRefused);
+        Assert.True(Driver.IsOnline);
+        Assert.Null(Driver.Limits);
     }
 
     [Fact]
-    public async Task The_driver_is_offline_while_its_welder_does_not_answer()
+    public async Task TheDriver_is_offline_while_its_welder_does_not_answer()
     {
-        await Until(() => _driver.IsOnline);
-        _welder.Answering = false;
-        await Until(() => !_driver.IsOnline);
-        _welder.Answering = true;
-        await Until(() => _driver.IsOnline);
+        await Until(() => Driver.IsOnline);
+        Welder.Answering = false;
+        await Until(() => !Driver.IsOnline);
+        Welder.Answering = true;
+        await Until(() => Driver.IsOnline);
     }
 
     [Fact]

@@ -6,29 +6,12 @@ using T = EvraNix.WeldingMachine.Fronius.FroniusWeldingMachine_TPS5000;
 
 namespace EvraNix.WeldingMachine.Fronius.Tests;
 
-public sealed class ProbeTests : IDisposable
+public sealed class ProbeTests : Tps5000Rig
 {
-    private readonly Tps5000Welder _welder = new();
-    private readonly T _driver;
-
-    public ProbeTests() => _driver = new T(new DeviceId("tps5000"), _welder);
-
-    public void Dispose()
-    {
-        _driver.Dispose();
-        _welder.Dispose();
-    }
-
-    private async Task InJobModeOnJob1()
-    {
-        _driver.ModeSignal.Set(WeldingMode.Job);
-        await Until(() => _driver.ProbeBlocker == JobProbeStop.None && _driver.JobNumberSignal.Value == 1);
-    }
-
     private async Task<JobScanResult> Scan(Action<WeldingJobProbeRecord, CancellationTokenSource> onRecord)
     {
         using var cts = new CancellationTokenSource();
-        return await _driver.ScanJobsAsync(0, 9, new Progress(r => onRecord(r, cts)), cts.Token);
+        return await Driver.ScanJobsAsync(0, 9, new Progress(r => onRecord(r, cts)), cts.Token);
     }
 
     private sealed class Progress(Action<WeldingJobProbeRecord> report) : IProgress<WeldingJobProbeRecord>
@@ -40,43 +23,43 @@ public sealed class ProbeTests : IDisposable
     public async Task A_probe_reads_a_stored_job_and_an_empty_slot_and_leaves_the_job_selected()
     {
         await InJobModeOnJob1();
-        var stored = await _driver.ProbeJobAsync(5);
+        var stored = await Driver.ProbeJobAsync(5);
         Assert.Equal(5, stored.JobNumber);
         Assert.True(stored.Snapshot.HasJob);
         Assert.True(stored.Snapshot.Experimental);
         Assert.True(stored.Snapshot.CurrentA > 0);
         Assert.Null(stored.Snapshot.SheetThicknessMm);   // the E-range is refused
-        var empty = await _driver.ProbeJobAsync(6);
+        var empty = await Driver.ProbeJobAsync(6);
         Assert.False(empty.Snapshot.HasJob);
-        Assert.Equal(6, _driver.JobNumberSignal.Value);
-        Assert.Equal(6, _welder.Received(T.JobRegister));
-        Assert.False(_driver.IsProbing);
+        Assert.Equal(6, Driver.JobNumberSignal.Value);
+        Assert.Equal(6, Welder.Received(T.JobRegister));
+        Assert.False(Driver.IsProbing);
     }
 
     [Fact]
     public async Task A_probe_is_refused_for_each_interlock()
     {
         async Task Refused(JobProbeStop reason, int job = 3) =>
-            Assert.Equal(reason, (await Assert.ThrowsAsync<JobProbeRefusedException>(() => _driver.ProbeJobAsync(job))).Reason);
+            Assert.Equal(reason, (await Assert.ThrowsAsync<JobProbeRefusedException>(() => Driver.ProbeJobAsync(job))).Reason);
 
-        await Until(() => _driver.ConfirmedMode == WeldingMode.Synergic);
+        await Until(() => Driver.ConfirmedMode == WeldingMode.Synergic);
         await Refused(JobProbeStop.NotInJobMode);
         await InJobModeOnJob1();
         await Refused(JobProbeStop.JobOutOfRange, Tps5000Welder.MaxJob + 1);
-        _driver.WeldingStart = true;
+        Driver.WeldingStart = true;
         await Refused(JobProbeStop.WeldingStart);
-        _driver.RobotReadySignal.Set(true);
-        await Until(() => _driver.ProcessActiveSignal.Value);
+        Driver.RobotReadySignal.Set(true);
+        await Until(() => Driver.ProcessActiveSignal.Value);
         await Refused(JobProbeStop.ProcessActive);
-        _driver.WeldingStart = false;
-        await Until(() => _driver.ProbeBlocker == JobProbeStop.None);
+        Driver.WeldingStart = false;
+        await Until(() => Driver.ProbeBlocker == JobProbeStop.None);
         using var cts = new CancellationTokenSource();
-        var scan = _driver.ScanJobsAsync(0, 9, new Progress(_ => { }), cts.Token);
+        var scan = Driver.ScanJobsAsync(0, 9, new Progress(_ => { }), cts.Token);
         await Refused(JobProbeStop.ScanRunning);
         cts.Cancel();
         await scan;
-        _welder.Answering = false;
-        await Until(() => !_driver.IsOnline);
+        Welder.Answering = false;
+        await Until(() => !Driver.IsOnline);
         await Refused(JobProbeStop.WelderOffline);
     }
 
@@ -91,7 +74,7 @@ public sealed class ProbeTests : IDisposable
         Assert.Equal([1, 2, 3, 4, 5, 7], result.Results.Where(r => r.Snapshot.HasJob).Select(r => r.JobNumber));
         Assert.True(result.Restored);
         Assert.Equal(1, result.JobAtEnd);
-        Assert.Equal(1, _welder.Received(T.JobRegister));
+        Assert.Equal(1, Welder.Received(T.JobRegister));
     }
 
     [Fact]
@@ -109,28 +92,28 @@ public sealed class ProbeTests : IDisposable
     public async Task Welding_start_mid_scan_stops_it_without_restoring()
     {
         await InJobModeOnJob1();
-        _driver.RobotReadySignal.Set(true);
-        var result = await Scan((r, _) => { if (r.JobNumber == 3) _driver.WeldingStart = true; });
+        Driver.RobotReadySignal.Set(true);
+        var result = await Scan((r, _) => { if (r.JobNumber == 3) Driver.WeldingStart = true; });
         Assert.Equal(JobProbeStop.WeldingStart, result.StoppedBy);
         Assert.False(result.Restored);
         Assert.Equal(3, result.JobAtEnd);
-        await Until(() => _driver.ProcessActiveSignal.Value);
-        Assert.Equal(3, _welder.Received(T.JobRegister));
+        await Until(() => Driver.ProcessActiveSignal.Value);
+        Assert.Equal(3, Welder.Received(T.JobRegister));
     }
 
     [Fact]
     public async Task A_silent_welder_leaves_a_restore_pending_until_it_answers_again()
     {
         await InJobModeOnJob1();
-        var result = await Scan((r, _) => { if (r.JobNumber == 4) _welder.Answering = false; });
+        var result = await Scan((r, _) => { if (r.JobNumber == 4) Welder.Answering = false; });
         Assert.Contains(result.StoppedBy, new[] { JobProbeStop.Silent, JobProbeStop.WelderOffline });
         Assert.False(result.Restored);
         Assert.Null(result.JobAtEnd);
-        Assert.True(_driver.IsProbing);
-        Assert.Equal(JobProbeStop.WelderOffline, _driver.ProbeBlocker);
-        _welder.Answering = true;
-        await Until(() => !_driver.IsProbing);
-        Assert.Equal(1, _welder.Received(T.JobRegister));
-        await Until(() => _driver.JobNumberSignal.Value == 1 && _driver.ProbeBlocker == JobProbeStop.None);
+        Assert.True(Driver.IsProbing);
+        Assert.Equal(JobProbeStop.WelderOffline, Driver.ProbeBlocker);
+        Welder.Answering = true;
+        await Until(() => !Driver.IsProbing);
+        Assert.Equal(1, Welder.Received(T.JobRegister));
+        await Until(() => Driver.JobNumberSignal.Value == 1 && Driver.ProbeBlocker == JobProbeStop.None);
     }
 }
