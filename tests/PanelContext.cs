@@ -34,7 +34,7 @@ public abstract class PanelContext : BunitContext, IAsyncLifetime
 
     protected IRenderedComponent<MudPopoverProvider> Popovers { get; }
 
-    protected IEnumerable<string> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message);
+    protected IEnumerable<string> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message!);
 
     protected T Own<T>(T disposable) where T : IDisposable
     {

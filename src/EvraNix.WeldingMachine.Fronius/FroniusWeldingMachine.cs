@@ -118,13 +118,11 @@ public abstract class FroniusWeldingMachine : IWeldingMachine, IDisposable
         if (Read(address) is int raw) signal.Publish(convert(raw));
     }
 
-    /// <returns>False when the welder refused the write.</returns>
-    protected bool Write(int address, int value) => _bus.Write(address, value) switch
+    /// <summary>A write the welder refuses is dropped: its read-back shows what the welder kept.</summary>
+    protected void Write(int address, int value)
     {
-        BusStatus.Ok => true,
-        BusStatus.Refused => false,
-        _ => throw new NoAnswerException(),
-    };
+        if (_bus.Write(address, value) == BusStatus.NoAnswer) throw new NoAnswerException();
+    }
 
     protected static bool On(ISignal<bool>? signal) => signal is { HasValue: true, Value: true };
 
@@ -134,12 +132,7 @@ public abstract class FroniusWeldingMachine : IWeldingMachine, IDisposable
         bits.Select((on, bit) => on ? 1 << bit : 0).Sum();
 
     /// <summary>Stops the background cycle.</summary>
-    public void Dispose()
-    {
-        if (IsDisposed) return;
-        _stop.Cancel();
-        GC.SuppressFinalize(this);
-    }
+    public void Dispose() => _stop.Cancel();
 
     /// <summary>The welder did not answer an exchange.</summary>
     protected sealed class NoAnswerException : Exception;

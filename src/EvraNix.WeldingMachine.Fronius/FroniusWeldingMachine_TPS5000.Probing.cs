@@ -147,8 +147,7 @@ public sealed partial class FroniusWeldingMachine_TPS5000
     /// <summary>Selects the job and waits for the welder's read-back of it.</summary>
     private async Task<JobProbeStop> SelectAsync(int job, CancellationToken ct)
     {
-        JobNumberSignal.Publish(job);
-        Command(FroniusSetpointId.JobNumber, JobRegister, job);
+        Select(job);
         while (IsSyncing(FroniusSetpointId.JobNumber))
         {
             ObjectDisposedException.ThrowIf(IsDisposed, this);
@@ -158,6 +157,13 @@ public sealed partial class FroniusWeldingMachine_TPS5000
         return _confirmedJob == job ? JobProbeStop.None : JobProbeStop.ReadFailed;
     }
 
+    /// <summary>Commands the job, not as an operator's write.</summary>
+    private void Select(int job)
+    {
+        JobNumberSignal.Publish(job);
+        Command(FroniusSetpointId.JobNumber, JobRegister, job);
+    }
+
     /// <returns>True when the welder is back on <paramref name="job"/>; where it does not answer, the
     /// restore stays pending until it does.</returns>
     private async Task<bool> RestoreAsync(int job)
@@ -165,8 +171,7 @@ public sealed partial class FroniusWeldingMachine_TPS5000
         var stop = IsOnline ? await SelectAsync(job, CancellationToken.None).ConfigureAwait(false) : JobProbeStop.Silent;
         if (stop == JobProbeStop.Silent)
         {
-            JobNumberSignal.Publish(job);
-            Command(FroniusSetpointId.JobNumber, JobRegister, job);
+            Select(job);
             lock (_gate) _restoreJob = job;
         }
         return stop == JobProbeStop.None;
