@@ -80,6 +80,10 @@ public sealed class Tps5000PanelTests : PanelContext
         Click(At("[data-testid=job-select]"));
         Until(() => Snackbars.Contains("Welding start is set"));
         Assert.Equal(5, Driver.JobNumberSignal.Value);
+        Eventually(() => Assert.True(_cut.Find("[data-testid=scan-group]").HasAttribute("disabled")));
+        Change(At("input[data-testid=welding-start]"), false);
+        Eventually(() => Assert.Empty(_cut.FindAll("[data-testid=probe-blocker]")));
+        Assert.False(_cut.Find("[data-testid=scan-group]").HasAttribute("disabled"));
     }
 
     [Fact]

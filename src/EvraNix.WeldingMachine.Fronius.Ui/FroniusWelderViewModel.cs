@@ -116,6 +116,7 @@ public sealed class FroniusWelderViewModel : IDisposable, INotifyPropertyChanged
         Subscribe(_welder.JobNumberSignal, _ => OnPropertyChanged());
         Subscribe(_welder.SynergyProcess, _ => OnPropertyChanged());
         Subscribe(_welder.GasSignal, _ => OnPropertyChanged());
+        Subscribe(_welder.WeldingStartSignal, _ => OnPropertyChanged());
 
         WatchSyncStateAsync(_syncWatchCts.Token);
     }
