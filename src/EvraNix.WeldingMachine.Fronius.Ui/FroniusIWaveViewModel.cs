@@ -62,7 +62,7 @@ public sealed class FroniusIWaveViewModel : IDisposable, INotifyPropertyChanged
     public WeldingMode CurrentMode => _w.ModeSignal.HasValue ? _w.ModeSignal.Value : default;
     public float? CurrentA => _w.CurrentSignal.HasValue ? (float)_w.CurrentSignal.Value : null;
     public float? VoltageV => _w.WeldingVoltageSignal.HasValue ? (float)_w.WeldingVoltageSignal.Value : null;
-    /// <summary>Wire-feed speed in m/min (the device reports it in mm/s).</summary>
+    /// <summary>Wire-feed speed in m/min (the device reports it in mm/min).</summary>
     public float? WireFeedMMin => _w.WireFeedSpeedSignal.HasValue ? (float)_w.WireFeedSpeedSignal.Value / 1000f : null;
     public float? MotorCurrentM1A => _w.MotorCurrentM1Signal.HasValue ? (float)_w.MotorCurrentM1Signal.Value : null;
     public float? MotorCurrentM2A => _w.MotorCurrentM2Signal.HasValue ? (float)_w.MotorCurrentM2Signal.Value : null;
@@ -193,7 +193,7 @@ public sealed class FroniusIWaveViewModel : IDisposable, INotifyPropertyChanged
     /// <summary>Modes with no setpoint at all: internal params, idle, R/L measurement, etc.</summary>
     public bool ShowNoSetpointsHint => !IsCharacteristic && !IsStdManual && !IsJob;
 
-    /// <summary>Probe/wire feed speed setpoint, m/min (the UI face of WireFeedSpeedSetpoint, mm/s).</summary>
+    /// <summary>Probe/wire feed speed setpoint, m/min (the UI face of WireFeedSpeedSetpoint, mm/min).</summary>
     public float WireFeedSpeedSetpointMMin
     {
         get => _w.WireFeedSpeedSetpointSignal.HasValue ? (float)_w.WireFeedSpeedSetpointSignal.Value / 1000f : 0f;

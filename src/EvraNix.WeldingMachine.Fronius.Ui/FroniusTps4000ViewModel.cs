@@ -45,7 +45,7 @@ public sealed class FroniusTps4000ViewModel : IDisposable, INotifyPropertyChange
     public bool WeldingOn => _welder.WeldingStartSignal is { HasValue: true } t && t.Value;
     public float? CurrentA => _welder.CurrentSignal.HasValue ? (float)_welder.CurrentSignal.Value : null;
     public float? VoltageV => _welder.WeldingVoltageSignal.HasValue ? (float)_welder.WeldingVoltageSignal.Value : null;
-    /// <summary>Wire feed speed in m/min (the device reports it in mm/s).</summary>
+    /// <summary>Wire feed speed in m/min (the device reports it in mm/min).</summary>
     public float? WireFeedMMin => _welder.WireFeedSpeedSignal.HasValue ? (float)_welder.WireFeedSpeedSignal.Value / 1000f : null;
 
     /// <summary>Selects the working mode — change-driven (skips re-assigning the current mode).</summary>

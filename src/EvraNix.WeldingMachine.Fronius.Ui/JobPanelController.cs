@@ -197,6 +197,7 @@ public sealed class JobPanelController : IDisposable
                     Banner = JobProbeTexts.Refusal(JobProbeStop.ScanRunning, first, max),
                     BannerIsWarning = true,
                 });
+                Raise();
                 return null!;
             }
             cts = _scanCts = new CancellationTokenSource();
