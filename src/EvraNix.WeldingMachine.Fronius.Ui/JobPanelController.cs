@@ -4,8 +4,8 @@ using RocketWelder.SDK.Devices.Welding;
 namespace EvraNix.WeldingMachine.Fronius.Ui;
 
 /// <summary>
-/// The JOB panel's presenter: selection, the per-group catalog refresh, and scans
-/// (DECISION-12). One per welder, owned by the hosting card.
+/// The JOB panel's presenter: selection, the per-group catalog refresh, and scans.
+/// One per welder, owned by the hosting card.
 /// </summary>
 /// <remarks>
 /// A selection and a scan are not allowed to overlap on one welder: a selection is
@@ -101,7 +101,7 @@ public sealed class JobPanelController : IDisposable
         }
     }
 
-    /// <summary>Select one job (FR-7.5).</summary>
+    /// <summary>Select one job.</summary>
     public async Task<PanelOutcome> SelectJobAsync(int jobNumber, CancellationToken ct = default)
     {
         var max = _welder.MaxSelectableJob;
@@ -181,7 +181,7 @@ public sealed class JobPanelController : IDisposable
     public async Task<JobScanResult> ScanAsync(int first, int last)
     {
         var catalog = Catalog ?? throw new InvalidOperationException(
-            "Scanning needs the host's job catalog (FR-7.1).");
+            "Scanning needs the host's job catalog.");
         var max = _welder.MaxSelectableJob;
         var total = last - first + 1;
         // Check-and-admit for busy AND cancel source atomically: publishing
@@ -206,7 +206,7 @@ public sealed class JobPanelController : IDisposable
                 SyncingJob: first, Banner: null, BannerIsWarning: false, ScanWarning: null));
         }
         Raise();
-        // First save failure wins (FR-14.5): later per-batch failures add nothing.
+        // First save failure wins: later per-batch failures add nothing.
         var recorder = new ScanRecorder(batch => catalog.RecordProbesAsync(_welder.Id, batch),
             onWarning: warning =>
             {

@@ -32,7 +32,7 @@ public static class JobProbeTexts
         _ => stop.ToString()
     };
 
-    /// <summary>FR-14.5: the scan screen stays up, with this warning, if results cannot be saved.</summary>
+    /// <summary>The scan screen stays up, with this warning, if results cannot be saved.</summary>
     public static string ScanNotSaved(string reason) => $"Scan results not saved: {reason}";
 
     /// <summary>The selection is already applied, but keep the warning visible.</summary>

@@ -81,7 +81,7 @@ public sealed class ScanRecorder(
         }
         catch (Exception ex)
         {
-            // First failure wins (FR-14.5): later ones add nothing.
+            // First failure wins: later ones add nothing.
             if (Interlocked.Exchange(ref _warned, 1) == 0)
             {
                 Warning = JobProbeTexts.ScanNotSaved(ex.Message);

@@ -3,7 +3,7 @@ namespace EvraNix.WeldingMachine.Fronius.Ui;
 using RocketWelder.SDK.Devices.Welding;
 
 /// <summary>
-/// Optional DI resolution for the host's job catalog (FR-7.1: hosts MAY register
+/// Optional DI resolution for the host's job catalog (hosts MAY register
 /// one). Kept SDK-typed so every panel binds to the SAME instance their record
 /// writes go through.
 /// </summary>
