@@ -420,7 +420,7 @@ public sealed class FroniusWelderViewModel : IDisposable, INotifyPropertyChanged
     {
         get => _welder.JobNumberSignal.HasValue ? _welder.JobNumberSignal.Value : 0;
 
-        set => _welder.JobNumberSignal.Set(Math.Clamp(value, 0, MaxSelectableJob));
+        set => _welder.JobNumberSignal.Set(Math.Clamp(value, JobNumberMin, MaxSelectableJob));
     }
 
     /// <summary>Synergic program number. Informative — catalogs differ per installation,

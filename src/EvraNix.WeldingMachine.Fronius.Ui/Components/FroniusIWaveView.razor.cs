@@ -494,9 +494,9 @@ public partial class FroniusIWaveView : ComponentBase, IDisposable
         __builder.AddComponentParameter(4, "Value", value);
         __builder.AddComponentParameter(5, "ValueChanged",
             EventCallback.Factory.Create<float>(this, v => Set(() => set(v))));
-        __builder.AddComponentParameter(6, "Min", -10f);
-        __builder.AddComponentParameter(7, "Max", 10f);
-        __builder.AddComponentParameter(8, "Step", 0.1f);
+        __builder.AddComponentParameter(6, "Min", FroniusIWaveViewModel.CorrectionMin);
+        __builder.AddComponentParameter(7, "Max", FroniusIWaveViewModel.CorrectionMax);
+        __builder.AddComponentParameter(8, "Step", FroniusIWaveViewModel.CorrectionStep);
         __builder.AddComponentParameter(9, "Color", Color.Primary);
         __builder.CloseComponent();
         __builder.CloseElement();

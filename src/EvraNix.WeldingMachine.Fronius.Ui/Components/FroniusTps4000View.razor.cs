@@ -158,11 +158,11 @@ public class FroniusTps4000View : ComponentBase, IDisposable
 
                         if (_vm.ShowSetpoints)
                         {
-                            p.AddContent(6, Slider("Welding power", "%", "F0", _vm.WeldingPower, 0f, 100f, 1f,
+                            p.AddContent(6, Slider("Welding power", "%", "F0", _vm.WeldingPower, FroniusTps4000ViewModel.PowerMin, FroniusTps4000ViewModel.PowerMax, FroniusTps4000ViewModel.PowerStep,
                                 v => _vm.WeldingPower = v,
                                 "Synergic single-knob working point — sets wire feed, voltage and current together.",
                                 "Register 0x6411:01 · range 0…100 % · 0 % = no power."));
-                            p.AddContent(7, Slider("Arc length correction", "%", "F0", _vm.ArcLengthCorrection, -30f, 30f, 1f,
+                            p.AddContent(7, Slider("Arc length correction", "%", "F0", _vm.ArcLengthCorrection, FroniusTps4000ViewModel.ArcCorrMin, FroniusTps4000ViewModel.ArcCorrMax, FroniusTps4000ViewModel.ArcCorrStep,
                                 v => _vm.ArcLengthCorrection = v,
                                 "Trims arc length / voltage — − shorter, colder arc; + longer, hotter arc.",
                                 "Register 0x6411:02 · range −30…+30 % · 0 % = neutral."));
@@ -173,11 +173,11 @@ public class FroniusTps4000View : ComponentBase, IDisposable
                             p.AddAttribute(11, nameof(MudText.ChildContent), (RenderFragment)(t => t.AddContent(0, "Arc shaping")));
                             p.CloseComponent();
 
-                            p.AddContent(12, Slider("Dynamics", "%", "F1", _vm.Dynamics, -5f, 5f, 0.5f,
+                            p.AddContent(12, Slider("Dynamics", "%", "F1", _vm.Dynamics, FroniusTps4000ViewModel.DynamicsMin, FroniusTps4000ViewModel.DynamicsMax, FroniusTps4000ViewModel.DynamicsStep,
                                 v => _vm.Dynamics = v,
                                 DynamicsHint,
                                 "Register 0x6411:03 · range −5…+5 % · 0 % = neutral."));
-                            p.AddContent(13, SliderD("Burnback", "ms", "F0", _vm.BurnbackMs, -200d, 200d, 10d,
+                            p.AddContent(13, SliderD("Burnback", "ms", "F0", _vm.BurnbackMs, FroniusTps4000ViewModel.BurnbackMinMs, FroniusTps4000ViewModel.BurnbackMaxMs, FroniusTps4000ViewModel.BurnbackStepMs,
                                 v => _vm.BurnbackMs = v,
                                 "Wire burn-back time after the wire stops — stops it freezing in the puddle.",
                                 "Register 0x6411:04 · range −200…+200 ms · 0 ms = neutral."));

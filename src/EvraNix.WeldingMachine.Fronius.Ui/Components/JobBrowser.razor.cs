@@ -18,8 +18,8 @@ public partial class JobBrowser
 	protected override void OnInitialized()
 	{
 		var active = Vm.Welder.JobNumberSignal.HasValue ? Vm.JobNumber : 0;
-		_group = Math.Min(active / 10, JobBrowserModel.LastGroup(Vm.MaxSelectableJob));
-		_page = JobBrowserModel.PageOf(_group * 10);
+		_group = Math.Min(active / JobBrowserModel.JobsPerGroup, JobBrowserModel.LastGroup(Vm.MaxSelectableJob));
+		_page = JobBrowserModel.PageOf(_group * JobBrowserModel.JobsPerGroup);
 	}
 
 	[Inject] IDialogService Dialogs { get; set; } = default!;

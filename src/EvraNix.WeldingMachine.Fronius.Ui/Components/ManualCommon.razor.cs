@@ -23,13 +23,13 @@ public partial class ManualCommon : Microsoft.AspNetCore.Components.ComponentBas
         __builder.AddComponentParameter(9, "Register", (object)"0xF00D");
         __builder.AddComponentParameter(10, "Format", (object)"0");
         __builder.AddComponentParameter(11, "Value", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>((double)Vm.Dynamics));
-        __builder.AddComponentParameter(12, "Min", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(-100d));
-        __builder.AddComponentParameter(13, "Max", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(100d));
-        __builder.AddComponentParameter(14, "ButtonStep", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(1d));
+        __builder.AddComponentParameter(12, "Min", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(FroniusWelderViewModel.CorrectionMin));
+        __builder.AddComponentParameter(13, "Max", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(FroniusWelderViewModel.CorrectionMax));
+        __builder.AddComponentParameter(14, "ButtonStep", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(FroniusWelderViewModel.CorrectionStep));
         __builder.AddComponentParameter(15, "SliderStep", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(5d));
         __builder.AddComponentParameter(16, "IsSyncing", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Vm.DynamicsSyncing));
         __builder.AddComponentParameter(17, "ProcessActive", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Vm.ProcessActive));
-        __builder.AddComponentParameter(18, "MaxLiveDelta", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(20d));
+        __builder.AddComponentParameter(18, "MaxLiveDelta", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(FroniusWelderViewModel.CorrectionMaxLiveDelta));
         __builder.AddComponentParameter(19, "ValueChanged", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<double>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<double>((object)this, (Action<double>)delegate(double v)
         {
             Vm.Dynamics = (float)v;
