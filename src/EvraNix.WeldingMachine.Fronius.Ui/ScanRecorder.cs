@@ -60,7 +60,7 @@ public sealed class ScanRecorder(
     }
 
     // lock held
-        private void FlushLocked()
+    private void FlushLocked()
     {
         if (_buffer.Count == 0) return;    // nothing to flush
         var batch = _buffer.ToArray();

@@ -11,7 +11,7 @@ using EvraNix.Observable.Blazor;
 public partial class FroniusIWaveView : ComponentBase, IDisposable
 {
     [Parameter, EditorRequired]
-    public RocketWelder.SDK.Abstractions.IDevice Device { get; set; } = null!;
+    public IDevice Device { get; set; } = null!;
 
     private FroniusIWaveViewModel? _vm;
     private FroniusIWaveWeldingMachine? _welder;

@@ -86,11 +86,11 @@ public class FroniusTps4000View : ComponentBase, IDisposable
                         {
                             s.OpenComponent<ObservableForEach<(string, FroniusBetriebsart)>>(0);
                             s.AddComponentParameter(1, "ItemsSource", FroniusTps4000ViewModel.SelectableModes);
-                            s.AddComponentParameter(2, "ChildContent", (RenderFragment<(string, FroniusBetriebsart)>)(m => o =>
+                            s.AddComponentParameter(2, "ChildContent", (RenderFragment<(string Label, FroniusBetriebsart Mode)>)(m => o =>
                             {
                                 o.OpenComponent<MudSelectItem<FroniusBetriebsart>>(0);
-                                o.AddComponentParameter(1, nameof(MudSelectItem<FroniusBetriebsart>.Value), m.Item2);
-                                o.AddAttribute(2, nameof(MudSelectItem<FroniusBetriebsart>.ChildContent), (RenderFragment)(t => t.AddContent(0, m.Item1)));
+                                o.AddComponentParameter(1, nameof(MudSelectItem<FroniusBetriebsart>.Value), m.Mode);
+                                o.AddAttribute(2, nameof(MudSelectItem<FroniusBetriebsart>.ChildContent), (RenderFragment)(t => t.AddContent(0, m.Label)));
                                 o.CloseComponent();
                             }));
                             s.CloseComponent();

@@ -103,7 +103,7 @@ public class FroniusWelderView : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudStack>(0);
         builder.AddComponentParameter(1, "Row", true);
-        builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
         builder.AddComponentParameter(3, "Spacing", 1);
         builder.AddComponentParameter(4, "Class", "mb-3");
         builder.AddComponentParameter(5, "ChildContent", (RenderFragment)(header =>

@@ -44,8 +44,7 @@ public partial class ModeBar : Microsoft.AspNetCore.Components.ComponentBase
             __builder.CloseComponent();
         }
         __builder.CloseElement();
-        string caption;
-        if ((caption = Vm.ModeLockCaption) is not null)
+        if (Vm.ModeLockCaption is { } caption)
         {
             __builder.OpenComponent<MudBlazor.MudText>(22);
             __builder.AddComponentParameter(23, "Typo", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Typo>(MudBlazor.Typo.caption));
